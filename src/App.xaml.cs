@@ -13,6 +13,7 @@ namespace MouseFocusPro
         private OverlayWindow? _overlay;
         private HotkeyManager? _hotkeys;
         private FileSystemWatcher? _settingsWatcher;
+        private System.Windows.Forms.NotifyIcon? _trayIcon;
         private AppSettings _settings = AppSettings.CreateDefault();
         private string _settingsPath = "";
         private bool _ringVisible = true;
@@ -52,6 +53,22 @@ namespace MouseFocusPro
             // Editors that save by writing a temporary file and renaming it raise Renamed instead.
             _settingsWatcher.Renamed += OnSettingsFileChanged;
             _settingsWatcher.EnableRaisingEvents = true;
+
+            // The overlay is click-through and out of the taskbar and Alt+Tab, so the tray menu is
+            // the way to reach the settings and to quit.
+            if (_settings.General.ShowTrayIcon)
+            {
+                System.Windows.Forms.ContextMenuStrip menu = new();
+                menu.Items.Add("Settings", null, (_, _) => OpenSettingsFile());
+                menu.Items.Add("Exit", null, (_, _) => Shutdown());
+                _trayIcon = new System.Windows.Forms.NotifyIcon
+                {
+                    Icon = System.Drawing.SystemIcons.Application,
+                    Text = "MouseFocusPro",
+                    ContextMenuStrip = menu,
+                    Visible = true,
+                };
+            }
         }
 
         /// <summary>Hides or shows the ring for this session; the saved Ring.Enabled stays.</summary>
@@ -81,6 +98,7 @@ namespace MouseFocusPro
 
         protected override void OnExit(ExitEventArgs e)
         {
+            _trayIcon?.Dispose();
             _settingsWatcher?.Dispose();
             _hotkeys?.Dispose();
             _overlay?.StopRendering();
