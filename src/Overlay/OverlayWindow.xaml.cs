@@ -264,12 +264,10 @@ namespace MouseFocusPro.Overlay
             }
             else if (r.SmoothFollow)
             {
-                {
-                    // Per-tick lerp towards the cursor.
-                    double alpha = 1.0 - Math.Clamp(r.Smoothness, 0, 0.95);
-                    _ringX += (cursor.X - _ringX) * alpha;
-                    _ringY += (cursor.Y - _ringY) * alpha;
-                }
+                // Per-tick lerp towards the cursor.
+                double alpha = 1.0 - Math.Clamp(r.Smoothness, 0, 0.95);
+                _ringX += (cursor.X - _ringX) * alpha;
+                _ringY += (cursor.Y - _ringY) * alpha;
             }
             else
             {
@@ -278,13 +276,11 @@ namespace MouseFocusPro.Overlay
             }
 
             double d = r.Diameter;
-            double thickness = r.Thickness;
 
             MouseRing.Width = d;
             MouseRing.Height = d;
-            MouseRing.StrokeThickness = thickness;
+            MouseRing.StrokeThickness = r.Thickness;
             MouseRing.Stroke = BrushFromHex(r.Color, r.Opacity);
-            MouseRing.Opacity = 1;
             if (r.GlowEnabled)
             {
                 // A new effect is built every tick; BlurRadius ranges from 12 at intensity 0 to 32
