@@ -206,10 +206,10 @@ namespace MouseFocusPro.Overlay
             // subtracted.
             DpiScale dpi = VisualTreeHelper.GetDpi(this);
             Point cursorScreen = new Point(pt.X, pt.Y);
-            Point cursorLocalPhys = new Point(cursorScreen.X / dpi.DpiScaleX, cursorScreen.Y / dpi.DpiScaleY);
+            Point cursorScreenDip = new Point(cursorScreen.X / dpi.DpiScaleX, cursorScreen.Y / dpi.DpiScaleY);
             // Left and Top are already in device-independent units, so the subtraction happens
             // after the DPI division.
-            Point cursorLocal = new Point(cursorLocalPhys.X - Left, cursorLocalPhys.Y - Top);
+            Point cursorLocal = new Point(cursorScreenDip.X - Left, cursorScreenDip.Y - Top);
 
             bool ctrlZoomActive = _settings.Zoom.Enabled && ctrlHeld;
             bool shiftSpotlightActive = _settings.Spotlight.Enabled && shiftHeld;
