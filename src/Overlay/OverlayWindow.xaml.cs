@@ -422,7 +422,7 @@ namespace MouseFocusPro.Overlay
                 bmp.UnlockBits(data);
                 // Freezing makes the bitmap immutable and usable by the render thread without
                 // further copies.
-                source.Freeze(); // freeze for perf
+                source.Freeze();
                 return source;
             }
             catch
@@ -539,7 +539,7 @@ namespace MouseFocusPro.Overlay
                     RightClickRipple.Height = r * 2;
                     // The dash pattern is what tells a right-click ripple apart from a left-click
                     // one.
-                    RightClickRipple.StrokeDashArray = new System.Windows.Media.DoubleCollection { 2, 2 };
+                    RightClickRipple.StrokeDashArray = new DoubleCollection { 2, 2 };
                     RightClickRipple.Stroke = BrushFromHex(_settings.Ring.Color, 1.0 - t);
                     RightClickRipple.StrokeThickness = 2;
                     RightClickRipple.Opacity = 1;
